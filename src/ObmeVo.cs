@@ -329,9 +329,7 @@ public class ObmeVo {
           //XXXXX MOD XXXXX
           if ((___itemStack != null) && (___itemStack.itemValue != null) && ___itemStack.itemValue.HasQuality) {
             value += "\nRepaired quality will be : ";
-            // The loss is subtracted as a float here, not truncated, so the shown text can differ
-            // from the quality a repair actually produces.
-            value += (___itemStack.itemValue.Quality - QualityDegradationHelper.CalculateQualityLoss(___itemStack.itemValue, __instance.xui.playerUI.entityPlayer)).ToString();
+            value += (___itemStack.itemValue.Quality - (int)QualityDegradationHelper.CalculateQualityLoss(___itemStack.itemValue, __instance.xui.playerUI.entityPlayer)).ToString();
           }
           //XXXXX MOD XXXXX
 
