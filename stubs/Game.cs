@@ -23,7 +23,7 @@ public static class Log {
 public static class Localization {
   public static Dictionary<string, string> Entries = new Dictionary<string, string>();
 
-  public static bool Exists(string key) => key != null && Entries.ContainsKey(key);
+  public static bool Exists(string key) => Entries.ContainsKey(key);
 
   public static string Get(string key) => Entries[key];
 }
@@ -31,7 +31,7 @@ public static class Localization {
 public class FastTags {
   public HashSet<string> Names;
 
-  public static FastTags Parse(string tags) => new FastTags { Names = new HashSet<string>(tags.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(t => t.Trim())) };
+  public static FastTags Parse(string tags) => new FastTags { Names = new HashSet<string>(tags.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)) };
 }
 
 public class ItemClass {

@@ -3,17 +3,12 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
   public enum LogType {
-    Error,
-    Assert,
     Warning,
-    Log,
-    Exception
+    Log
   }
 
   public enum StackTraceLogType {
-    None,
-    ScriptOnly,
-    Full
+    None
   }
 
   public static class Application {
