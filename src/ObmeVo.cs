@@ -53,8 +53,7 @@ public class ObmeVo {
       }
       else if (___amountToRepair > 0) {
 				ItemValue itemValue = ___originalItem.Clone();
-				itemValue.UseTimes -= (float)___amountToRepair;
-				ItemClass itemClass2 = itemValue.ItemClass;
+				itemValue.UseTimes -= ___amountToRepair;
 				// UseTimes is clamped at 0 so repairing more than the wear never produces negative
 				// use.
 				if (itemValue.UseTimes < 0f)
@@ -92,8 +91,7 @@ public class ObmeVo {
       }
 
       // windowGroup is read by reflection. The cast result is used without a null check.
-      object current = HarmonyLib.AccessTools.Field(typeof(XUiController), "windowGroup").GetValue(__instance);
-      XUiWindowGroup xuiWindowGroup = current as XUiWindowGroup;
+      XUiWindowGroup xuiWindowGroup = HarmonyLib.AccessTools.Field(typeof(XUiController), "windowGroup").GetValue(__instance) as XUiWindowGroup;
 
       XUiC_WorkstationOutputGrid childByType = xuiWindowGroup.Controller.GetChildByType<XUiC_WorkstationOutputGrid>();
 
@@ -110,10 +108,7 @@ public class ObmeVo {
           {
               if (slots[l].CanStackWith(itemStack2))
               {
-                  ItemStack itemStack3 = slots[l];
-                  int count = itemStack3.count;
-                  ItemStack slotStack = slots[l];
-                  slotStack.count = count + ___recipe.count;
+                  slots[l].count += ___recipe.count;
                   flag3 = true;
                   break;
               }
@@ -156,12 +151,9 @@ public class ObmeVo {
           else
           {
               MethodInfo method = HarmonyLib.AccessTools.Method(typeof(XUiC_RecipeStack), "AddItemToInventory");
-              object obj2 = method.Invoke(__instance, new object[0]);
-              bool? flag = obj2 as bool?;
-              bool? flag2 = flag;
               // This is true only when AddItemNoPartial returned false. A null result falls
               // through and counts as success.
-              if ((flag2.GetValueOrDefault() == false ? true : false) && flag2 != null)
+              if ((method.Invoke(__instance, new object[0]) as bool?) == false)
               {
                   ___isInventoryFull = true;
                   string tooltip = "No room in workstation output, crafting has been halted until space is cleared.";
