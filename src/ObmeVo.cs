@@ -80,9 +80,9 @@ public class ObmeVo {
           if (___outputItemValue.Modifications[___outputItemValue.Modifications.Length - 1] != null) {
             modItemValue = ___outputItemValue.Modifications[___outputItemValue.Modifications.Length - 1].Clone();
           }
-          ItemValue[] item = ___outputItemValue.Modifications;
-          Array.Resize(ref item, ___outputItemValue.Modifications.Length - 1);
-          ___outputItemValue.Modifications = item;
+          ItemValue[] mods = ___outputItemValue.Modifications;
+          Array.Resize(ref mods, ___outputItemValue.Modifications.Length - 1);
+          ___outputItemValue.Modifications = mods;
 				}
 
 				QuestEventManager.Current.RepairedItem(___outputItemValue);
@@ -93,15 +93,15 @@ public class ObmeVo {
       // windowGroup is read by reflection. The cast result is used without a null check.
       XUiWindowGroup xuiWindowGroup = HarmonyLib.AccessTools.Field(typeof(XUiController), "windowGroup").GetValue(__instance) as XUiWindowGroup;
 
-      XUiC_WorkstationOutputGrid childByType = xuiWindowGroup.Controller.GetChildByType<XUiC_WorkstationOutputGrid>();
+      XUiC_WorkstationOutputGrid outputGrid = xuiWindowGroup.Controller.GetChildByType<XUiC_WorkstationOutputGrid>();
 
       // Only crafts go to the workstation output grid. Repairs always go to the player inventory
       // in the else branch.
-      if ((childByType != null) && ((___originalItem == null) || ___originalItem.Equals(ItemValue.None)))
+      if ((outputGrid != null) && ((___originalItem == null) || ___originalItem.Equals(ItemValue.None)))
       {
           ItemStack itemStack2 = new ItemStack(___outputItemValue, ___recipe.count);
-          ItemStack[] slots = childByType.GetSlots();
-          bool flag3 = false;
+          ItemStack[] slots = outputGrid.GetSlots();
+          bool placed = false;
           // The first pass tops up an existing stack. Only when none can stack does the second
           // pass take the first empty slot.
           for (int l = 0; l < slots.Length; l++)
@@ -109,28 +109,28 @@ public class ObmeVo {
               if (slots[l].CanStackWith(itemStack2))
               {
                   slots[l].count += ___recipe.count;
-                  flag3 = true;
+                  placed = true;
                   break;
               }
           }
-          if (!flag3)
+          if (!placed)
           {
               for (int m = 0; m < slots.Length; m++)
               {
                   if (slots[m].IsEmpty())
                   {
                       slots[m] = itemStack2;
-                      flag3 = true;
+                      placed = true;
                       break;
                   }
               }
           }
 
-          if (flag3)
+          if (placed)
           {
-              childByType.SetSlots(slots);
-              childByType.UpdateData(slots);
-              childByType.IsDirty = true;
+              outputGrid.SetSlots(slots);
+              outputGrid.UpdateData(slots);
+              outputGrid.IsDirty = true;
               QuestEventManager.Current.CraftedItem(itemStack2);
               if (___playSound)
               {
