@@ -339,7 +339,7 @@ public class ObmeVo {
 /// </summary>
 internal static class QualityDegradationHelper {
   public static float CalculateQualityLoss(ItemValue itemValue, EntityPlayerLocal entityPlayer) {
-    Dictionary<string, string> buffDictionary = new Dictionary<string, string>() {
+    Dictionary<string, string> skillVarByTag = new Dictionary<string, string>() {
       { "constructionTool", "AS_ConstructionTools_Lvl" },
       { "miningTool", "AS_MiningTools_Lvl" },
       { "perkPummelPete", "AS_Blunt_Lvl" },
@@ -362,11 +362,11 @@ internal static class QualityDegradationHelper {
     // the first matching key the dictionary yields.
     float qaulityLossFactor = 100f;
 
-    foreach (string buffName in buffDictionary.Keys) {
-      if (itemValue.ItemClass.HasAnyTags(FastTags.Parse(buffName)) && entityPlayer.Buffs.GetCustomVar(buffDictionary[buffName]) >= 20) {
+    foreach (string tag in skillVarByTag.Keys) {
+      if (itemValue.ItemClass.HasAnyTags(FastTags.Parse(tag)) && entityPlayer.Buffs.GetCustomVar(skillVarByTag[tag]) >= 20) {
         // The loss drops by one point for each skill level. Level 20 gives 100, level 50 gives 70
         // and level 100 gives 20.
-        qaulityLossFactor = 120f - entityPlayer.Buffs.GetCustomVar(buffDictionary[buffName]);
+        qaulityLossFactor = 120f - entityPlayer.Buffs.GetCustomVar(skillVarByTag[tag]);
         break;
       }
     }
