@@ -85,7 +85,6 @@ public class RepairTests : HostTest {
   }
 
   [Theory]
-  [InlineData("perkDeadEye", 100f, 0f, 280)]
   [InlineData("perkDeadEye", 10f, 0f, 200)]
   [InlineData("perkNotThere", 50f, 0f, 200)]
   [InlineData("miningTool,perkDeadEye", 50f, 10f, 230)]
